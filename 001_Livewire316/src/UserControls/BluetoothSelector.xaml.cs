@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using WelnonexSpinner;
+using AgdSpinner;
 
 namespace Livewire316.UserControls {
     /// <summary>

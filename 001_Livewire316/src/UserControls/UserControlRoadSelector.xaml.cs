@@ -14,7 +14,7 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using RoadView;
+using static Livewire316.UserControls.RoadView;
 
 namespace Livewire316.UserControls
 {

@@ -8,11 +8,11 @@ using System.IO;
 using Ionic.Zip;
 using Livewire316.Utilities;
 using Livewire316.Models;
-using WelnonexTerminal;
+using AgdTerminal;
 using ComsLibrary;
 using System.Windows.Threading;
 using System.Collections.ObjectModel;
-using WelnonexSpinner;
+using AgdSpinner;
 using Livewire316.Base;
 
 namespace Livewire316.ViewModels

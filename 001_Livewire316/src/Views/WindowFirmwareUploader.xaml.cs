@@ -74,7 +74,7 @@ namespace Livewire316.Views
       }
 
       // Determine Result
-      if (model.UploadResult == WindowFirmwareUploaderVM.ErrorCodes.ErrorNoneOccured)
+      if (model.UploadResult == WindowFirmwareUploaderVM.UploadResults.Succeeded)
       {
         // set Dialog result to true to indicate to parent
         // that firmware has been uploaded.

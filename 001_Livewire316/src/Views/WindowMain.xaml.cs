@@ -117,7 +117,7 @@ namespace Livewire316.Views
     private object ShowFirmwareUploaderWindow(object param)
     {
       // The returned DialogResult is set by WindowFirmwareUploader.OnClosing: true when the view
-      // model reports ErrorNoneOccured, otherwise false.
+      // model reports UploadResults.Succeeded, otherwise false.
       WindowFirmwareUploader windowFirmwareUploader = new WindowFirmwareUploader((Detector)param);
       windowFirmwareUploader.Owner = this;
       windowFirmwareUploader.ShowDialog();
