@@ -13,14 +13,15 @@ namespace Livewire316.Converters
   {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
+      // ScaleX is a double, so the factor is given as one.
       bool mirrored = (bool)value;
       if (mirrored == true)
       {
-        return -1;
+        return -1.0;
       }
       else
       {
-        return 1;
+        return 1.0;
       }
     }
 

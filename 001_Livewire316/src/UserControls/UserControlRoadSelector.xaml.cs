@@ -283,10 +283,15 @@ namespace Livewire316.UserControls
                 case "tabItem6":
                     {
                         // This is the only place where the results are published. Nothing here
-                        // changes the tab index, so the control stays on the last tab.
+                        // changes the tab index, so the control stays on the last tab. The
+                        // command runs once the results have reached the bound properties.
                         SetRoadType();
                         SetArrows();
                         StoplineDistance = numericEntryDistance.Value;
+                        if (RoadSelectedCommand != null)
+                        {
+                            RoadSelectedCommand.Execute(null);
+                        }
                         break;
                     }
             }
