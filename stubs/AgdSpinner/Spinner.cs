@@ -42,8 +42,9 @@ namespace AgdSpinner
                 StrokeDashArray = new DoubleCollection { 4, 2 },
                 RenderTransformOrigin = new Point(0.5, 0.5), RenderTransform = rotation
             };
-            rotation.BeginAnimation(RotateTransform.AngleProperty,
-                new DoubleAnimation(0, 360, TimeSpan.FromSeconds(1.5)) { RepeatBehavior = RepeatBehavior.Forever });
+            DoubleAnimation spin = new DoubleAnimation(0, 360, TimeSpan.FromSeconds(1.5)) { RepeatBehavior = RepeatBehavior.Forever };
+            // The ring turns only while the spinner is shown, so a hidden one costs no frames.
+            IsVisibleChanged += (sender, e) => rotation.BeginAnimation(RotateTransform.AngleProperty, IsVisible ? spin : null);
 
             StackPanel panel = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
             panel.Children.Add(ring);
