@@ -27,9 +27,14 @@ namespace ComsLibrary.Connection
             DualLane = dualLane;
         }
 
+        private string CurrentVersion
+        {
+            get { return ApplicationPresent ? Version : "BOOT"; }
+        }
+
         private string Banner
         {
-            get { return "316 DSP Software version " + (ApplicationPresent ? Version : "BOOT"); }
+            get { return "316 DSP Software version " + CurrentVersion; }
         }
 
         /// <summary>
@@ -47,7 +52,7 @@ namespace ComsLibrary.Connection
                         running = false;
                         return null;
                     case "*VER?":
-                        return "#VER?," + (ApplicationPresent ? Version : "BOOT");
+                        return "#VER?," + CurrentVersion;
                     case "*REBOOT!":
                         running = false;
                         return Banner;
