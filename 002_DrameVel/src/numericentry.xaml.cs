@@ -182,6 +182,9 @@ namespace DrameVel
 
         private void NumericControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded comes again each time the control re-enters a window; attach the handlers once.
+            this.Loaded -= NumericControl_Loaded;
+
             _textbox.PreviewTextInput += _textbox_PreviewTextInput;
             _textbox.PreviewKeyDown += _textbox_PreviewKeyDown;
             _textbox.GotFocus += _textbox_GotFocus;
