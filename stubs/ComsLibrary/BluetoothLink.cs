@@ -1,8 +1,9 @@
 /*
  * Stand-in for the ComsLibrary Bluetooth serial link. No radio and no detector can be had here, so
- * this radio is always present and finds two simulated detectors in range. Text written to an open
- * link reaches its detector, which answers on the link's own thread, as a serial link would, and
- * reports one target line about every 250 ms while it runs.
+ * this radio is always present and finds three simulated detectors in range, the third without its
+ * application firmware. Text written to an open link reaches its detector, which answers on the
+ * link's own thread, as a serial link would, and reports one target line about every 250 ms while
+ * it runs.
  */
 using System;
 using System.Collections.Concurrent;
@@ -16,8 +17,9 @@ namespace ComsLibrary.Connection
     {
         private static readonly Dictionary<string, SimulatedDetector> InRange = new Dictionary<string, SimulatedDetector>
         {
-            { "00:1A:7D:31:60:01", new SimulatedDetector("DET-316-0001", true) },
-            { "00:1A:7D:31:60:02", new SimulatedDetector("DET-316-0002", false) }
+            { "00:1A:7D:31:60:01", new SimulatedDetector("DET-316-0001", true, true) },
+            { "00:1A:7D:31:60:02", new SimulatedDetector("DET-316-0002", false, true) },
+            { "00:1A:7D:31:60:03", new SimulatedDetector("DET-316-0003", false, false) }
         };
 
         private const int TargetPeriodMS = 250;

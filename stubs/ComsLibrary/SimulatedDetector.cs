@@ -13,7 +13,7 @@ namespace ComsLibrary.Connection
 
         private readonly object State = new object();
         private readonly bool DualLane;
-        private bool ApplicationPresent = true;
+        private bool ApplicationPresent;
         private int FirmwareLines;
         private string Zone = "3,0,7";
         private string Setup;
@@ -21,10 +21,11 @@ namespace ComsLibrary.Connection
 
         public string Name { get; private set; }
 
-        public SimulatedDetector(string name, bool dualLane)
+        public SimulatedDetector(string name, bool dualLane, bool applicationPresent)
         {
             Name = name;
             DualLane = dualLane;
+            ApplicationPresent = applicationPresent;
         }
 
         private string CurrentVersion

@@ -15,6 +15,7 @@ namespace Livewire316.Tests
     {
         const string DualLaneAddress = "00:1A:7D:31:60:01";
         const string SingleLaneAddress = "00:1A:7D:31:60:02";
+        const string NoFirmwareAddress = "00:1A:7D:31:60:03";
 
         static Detector Connected(string address)
         {
@@ -43,14 +44,14 @@ namespace Livewire316.Tests
         }
 
         [Fact]
-        public void DiscoveryListsBothDetectorsWithNamesAndAddresses()
+        public void DiscoveryListsEveryDetectorWithNamesAndAddresses()
         {
             var detector = new Detector();
             Assert.True(detector.SetupBluetooth());
 
             Discover(detector);
 
-            Assert.Equal(new[] { (DualLaneAddress, "DET-316-0001"), (SingleLaneAddress, "DET-316-0002") },
+            Assert.Equal(new[] { (DualLaneAddress, "DET-316-0001"), (SingleLaneAddress, "DET-316-0002"), (NoFirmwareAddress, "DET-316-0003") },
                 detector.Clients.Select(c => (c.Address, c.Name)).OrderBy(c => c.Address));
         }
 
@@ -144,7 +145,7 @@ namespace Livewire316.Tests
                 Assert.Equal("DET-316-RENAMED", name);
 
                 Discover(detector);
-                Assert.Equal(2, detector.Clients.Count);
+                Assert.Equal(3, detector.Clients.Count);
                 Assert.Equal("DET-316-RENAMED", detector.Clients.Single(c => c.Address == DualLaneAddress).Name);
             }
             finally
@@ -222,12 +223,12 @@ namespace Livewire316.Tests
 
         // The sequence WindowFirmwareUploaderVM sends, with its expected replies and time-outs.
         [Fact]
-        public void FirmwareIsErasedAndLoadedAgain()
+        public void ADetectorWithoutFirmwareIsErasedAndLoaded()
         {
-            var detector = Connected(SingleLaneAddress);
+            var detector = Connected(NoFirmwareAddress);
+            Assert.Equal(Detector.DeviceValidity.MissingFirmware, detector.isValidDetector());
 
-            Assert.True(detector.SendCommand("*REBOOT!", "DSP Software version", out string result, 20000));
-            Assert.Contains("MI-133", result);
+            Assert.True(detector.SendCommand("*REBOOT!", "DSP Software version", 20000));
             Assert.True(detector.SendCommand("*ERASEFLASH!", "#ERASEFLASH!OK", 20000));
             Assert.Equal(Detector.DeviceValidity.MissingFirmware, detector.isValidDetector());
             Assert.False(detector.SendCommand("*LOADAPP!", "316", 1000));
@@ -236,6 +237,7 @@ namespace Livewire316.Tests
                 Assert.True(detector.SendCommand(line));
             Assert.True(detector.SendCommand("*LOADAPP!", "316", 10000));
             Assert.Equal(Detector.DeviceValidity.Success, detector.isValidDetector());
+            Assert.True(detector.DownloadZone());
             detector.Disconnect();
         }
 
