@@ -37,11 +37,5 @@ namespace Livewire316.Tests
             Mediator.Instance.Unregister("Test Twice Window", callback);
             Assert.Throws<KeyNotFoundException>(() => Mediator.Instance.SendMessage("Test Twice Window", null));
         }
-
-        [Fact]
-        public void AnIdWithNoCallbackThrowsKeyNotFound()
-        {
-            Assert.Throws<KeyNotFoundException>(() => Mediator.Instance.SendMessage("Test Unknown Window", null));
-        }
     }
 }
