@@ -40,13 +40,14 @@ namespace Livewire316.ViewModels
 					}
 				}
 			}
-			string[] files = Directory.GetFiles(StandardFirmwareDirectory, "*.zip", SearchOption.TopDirectoryOnly);
+			string[] files = Directory.Exists(StandardFirmwareDirectory) ? Directory.GetFiles(StandardFirmwareDirectory, "*.zip", SearchOption.TopDirectoryOnly) : new string[0];
 
 			foreach (string file in files)
 			{
 				if (ExtractAndVerifyFirmware(file))
 				{
 					CanUpload = true;
+					break;
 				}
 			}
 		}
@@ -219,7 +220,7 @@ namespace Livewire316.ViewModels
 		private bool ExtractAndVerifyFirmware(string ZipFilePath)
 		{
 			bool validContents = false;
-			string currentVer = FirmwareVersionCurrent.Remove(FirmwareVersionCurrent.LastIndexOf('-'));
+			string currentVer = FirmwareVersionCurrent.Contains("MI-133") ? FirmwareVersionCurrent.Remove(FirmwareVersionCurrent.LastIndexOf('-')) : "MI-133";
 
 			if (File.Exists(ZipFilePath))
 			{
@@ -251,7 +252,7 @@ namespace Livewire316.ViewModels
 										int searchStart = fileLine.IndexOf(currentVer) + 7;
 										string versionNumber = "";
 
-										for (int i = searchStart; i < searchStart + 2; i++)
+										for (int i = searchStart; i < searchStart + 2 && i < fileLine.Length; i++)
 										{
 											int number = 0;
 											if (int.TryParse(fileLine[i].ToString(), out number))
@@ -267,7 +268,7 @@ namespace Livewire316.ViewModels
 										int searchStart = fileLine.IndexOf(currentVer.Replace("-", "")) + 6;
 										string versionNumber = "";
 
-										for (int i = searchStart; i < searchStart + 2; i++)
+										for (int i = searchStart; i < searchStart + 2 && i < fileLine.Length; i++)
 										{
 											int number = 0;
 											if (int.TryParse(fileLine[i].ToString(), out number))
@@ -364,7 +365,7 @@ namespace Livewire316.ViewModels
 			UploadInProgress = false;
 			CanUpload = true;
 
-			if ((bool)e.Result)
+			if (e.Error == null && (bool)e.Result)
 			{
 				UploadResult = UploadResults.Succeeded;
 				AddOutputMessage("Firmware Upload Complete", false);
