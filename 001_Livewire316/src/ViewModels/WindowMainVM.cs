@@ -254,7 +254,11 @@ namespace Livewire316.ViewModels
                 BluetoothHardwareAvailable = true;
 
                 // These handlers fill the device list, clear Searching when the search ends, and
-                // handle the result of the connection started by ConnectToDevice.
+                // handle the result of the connection started by ConnectToDevice. A retry removes
+                // them first, so each stays hooked once.
+                DetectorHandler.SearchDiscovery -= AttachedDetector_SearchDiscovery;
+                DetectorHandler.SearchComplete -= DetectorHandler_SearchComplete;
+                DetectorHandler.ConnectionComplete -= DetectorHandler_ConnectionComplete;
                 DetectorHandler.SearchDiscovery += AttachedDetector_SearchDiscovery;
                 DetectorHandler.SearchComplete += DetectorHandler_SearchComplete;
                 DetectorHandler.ConnectionComplete += DetectorHandler_ConnectionComplete;
@@ -1010,12 +1014,13 @@ namespace Livewire316.ViewModels
 
         /// <summary>
         /// Hides the road selector, starts the detector and subscribes the bin handler to its
-        /// target messages.
+        /// target messages, once however often Run is called.
         /// </summary>
         private void Run()                                              
         {
             DisplayRoadSelector = false;
             DetectorHandler.Run();                                          // Run the detector
+            DetectorHandler.TargetMessageReceiver -= DetectorHandler_TargetMessageReceived;
             DetectorHandler.TargetMessageReceiver += DetectorHandler_TargetMessageReceived;
         }
 
@@ -1072,8 +1077,9 @@ namespace Livewire316.ViewModels
                     }
 
                     // The loop stops before AngleZoneEnd, so bins AngleZoneStart to AngleZoneEnd -
-                    // 1 turn yellow; with 2 and 6 that is bins 2 to 5, at indices 0 to 3.
-                    for (int i = AngleZoneStart; i < AngleZoneEnd; i++)
+                    // 1 turn yellow; with 2 and 6 that is bins 2 to 5, at indices 0 to 3. Zone
+                    // bins past the last bin, 10, are not drawn.
+                    for (int i = AngleZoneStart; i < AngleZoneEnd && i <= (int)Bins.TargetDataInterleavedBins + 1; i++)
                     {
                         BinStates[i - 2].BinColour = Bin.BinColours.Yellow;
                         BinStates[i - 2].HighlightColour = Bin.HighlightColours.Green;
@@ -1218,15 +1224,15 @@ namespace Livewire316.ViewModels
                             if (TopBin.Count > 5)
                             {
                                 TopBin.Highlighted = true;
-                                // The upper test is strictly greater, so a bin equal to
-                                // AngleZoneEnd counts as inside. If top bins fall on both sides,
-                                // the lower-ranked one sets the final suggestion.
+                                // AngleZoneEnd is one past the zone, as SetupScreen paints it,
+                                // so a bin equal to it counts as outside. If top bins fall on both
+                                // sides, the lower-ranked one sets the final suggestion.
                                 if (TopBin.BinNumber < AngleZoneStart)
                                 {
                                     SuggestionText = "Tilt Radar Up";        
                                     ChangeSuggestion =  true;
                                 }
-                                else if (TopBin.BinNumber > AngleZoneEnd)
+                                else if (TopBin.BinNumber >= AngleZoneEnd)
                                 {
                                     SuggestionText = "Tilt Radar Down";
                                     ChangeSuggestion = true;
