@@ -18,6 +18,7 @@ namespace Livewire316.Converters
     /// </summary>
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {
+      convertValues = values;
       foreach (bool value in values)
         if (value)
           return true;

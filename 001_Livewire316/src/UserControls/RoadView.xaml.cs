@@ -319,7 +319,7 @@ namespace Livewire316.UserControls
 
         #region Private Declarations
         /// <summary>
-        /// True from a mouse press in zone edit mode until a drop. While it is set,
+        /// True from a mouse press in zone edit mode until the drag ends. While it is set,
         /// UpdateRoadLayout keeps every bin enabled so the drag can enter any of them.
         /// </summary>
         private bool Dragging = false;
@@ -790,6 +790,10 @@ namespace Livewire316.UserControls
                         }
                     }
                 }
+
+                // The drag, if any, is over: dropped, cancelled, or never started.
+                Dragging = false;
+                UpdateRoadLayout();
             }
         }
 

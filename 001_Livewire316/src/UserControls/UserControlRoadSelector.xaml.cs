@@ -453,14 +453,14 @@ namespace Livewire316.UserControls
         #endregion
 
         /// <summary>
-        /// Calls the reset whenever visibility changes while the control's own Visibility is
-        /// Visible, so a panel shown again starts at the first tab with default outputs.
+        /// Calls the reset whenever the control becomes visible, so a panel shown again starts at
+        /// the first tab with default outputs; being hidden, by itself or a parent, keeps them.
         /// ResetButton_Click reads neither of its arguments, so the null event arguments are not
         /// used.
         /// </summary>
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (this.Visibility == Visibility.Visible)
+            if (this.IsVisible)
             {
                 ResetButton_Click((object)sender, null);
             }
