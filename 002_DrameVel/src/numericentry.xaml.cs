@@ -8,6 +8,7 @@
  * text restores the value held when focus arrived.
  */
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -194,6 +195,9 @@ namespace DrameVel
             buttonIncrement.PreviewMouseLeftButtonUp += buttonIncrement_PreviewMouseLeftButtonUp;
             buttonDecrement.PreviewMouseLeftButtonDown += buttonDecrement_PreviewMouseLeftButtonDown;
             buttonDecrement.PreviewMouseLeftButtonUp += buttonDecrement_PreviewMouseLeftButtonUp;
+            // Capture lost without a release, as when the window loses focus, ends the hold too.
+            buttonIncrement.LostMouseCapture += (s, args) => _timerButtonHold.Stop();
+            buttonDecrement.LostMouseCapture += (s, args) => _timerButtonHold.Stop();
 
             // Both are DispatcherTimers, so their ticks run on the UI thread and can touch Value
             // and the text box directly.
@@ -224,7 +228,7 @@ namespace DrameVel
             SimultaneousIncrementCount = 0;
 
             // Capturing the mouse makes the release reach this button even when the pointer has
-            // left it, so the hold timer always stops.
+            // left it; losing the capture stops the hold timer as well.
             this.buttonIncrement.CaptureMouse();
             _timerButtonHold.Interval = TimeSpan.FromMilliseconds(HoldThreshold);
             _timerButtonHold.Start();
@@ -349,9 +353,9 @@ namespace DrameVel
         void _textbox_LostFocus(object sender, RoutedEventArgs e)
         {
             double result = 0;
-            // Parsing uses the current culture, and empty text fails to parse, which restores the
-            // previous value.
-            if (double.TryParse(_textbox.Text, out result))
+            // Parsing uses the invariant culture, as the "." typed in the box does, and empty text
+            // fails to parse, which restores the previous value.
+            if (double.TryParse(_textbox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
             {
                 if (result > MaxValue)
                 {
@@ -368,7 +372,7 @@ namespace DrameVel
             }
             // The clamped or restored number is written back as text, which goes through the
             // text-change handler again.
-            _textbox.Text = result.ToString();
+            _textbox.Text = result.ToString(CultureInfo.InvariantCulture);
         }
 
         void _textbox_PreviewTextInput(object sender, TextCompositionEventArgs e)
