@@ -75,7 +75,7 @@ namespace DrameVel
         /// This is a direct event, so only handlers attached to this control through ValueChanged
         /// receive it.
         /// </summary>
-        public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent("OnClicked", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(NumericEntry));
+        public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(NumericEntry));
 
         public event RoutedEventHandler ValueChanged
         {
@@ -292,7 +292,7 @@ namespace DrameVel
 
             //MaxValue / 8 / (MaxValue / 100) works out to 100 / 8, which smooths the change out over quick presses.
             //Change the number to smooth it out more or make speed increment happen faster
-            var speedChangeKinda = MaxValue / 8 / (MaxValue / 100);
+            var speedChangeDivisor = MaxValue / 8 / (MaxValue / 100);
             // With the default RepeatSpeed of 100 and a divisor of 12.5, a count of 6 rounds to 0
             // and is raised to 1 (100 ms), 19 rounds to 2 (50 ms), 32 rounds to 3 (about 33 ms),
             // and 57 rounds to 5 (20 ms, raised to 25). A MaxValue of 0 gives a NaN divisor, and
@@ -303,12 +303,12 @@ namespace DrameVel
             if (_isIncrementing)
             {
                 SimultaneousIncrementCount++;
-                speedChange = Math.Round(SimultaneousIncrementCount / speedChangeKinda);
+                speedChange = Math.Round(SimultaneousIncrementCount / speedChangeDivisor);
             }
             else
             {
                 SimultaneousDecrementCount++;
-                speedChange = Math.Round(SimultaneousDecrementCount / speedChangeKinda);
+                speedChange = Math.Round(SimultaneousDecrementCount / speedChangeDivisor);
 
             }
 
