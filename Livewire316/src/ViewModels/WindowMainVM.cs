@@ -256,10 +256,10 @@ namespace Livewire316.ViewModels
                 // These handlers fill the device list, clear Searching when the search ends, and
                 // handle the result of the connection started by ConnectToDevice. A retry removes
                 // them first, so each stays hooked once.
-                DetectorHandler.SearchDiscovery -= AttachedDetector_SearchDiscovery;
+                DetectorHandler.SearchDiscovery -= DetectorHandler_SearchDiscovery;
                 DetectorHandler.SearchComplete -= DetectorHandler_SearchComplete;
                 DetectorHandler.ConnectionComplete -= DetectorHandler_ConnectionComplete;
-                DetectorHandler.SearchDiscovery += AttachedDetector_SearchDiscovery;
+                DetectorHandler.SearchDiscovery += DetectorHandler_SearchDiscovery;
                 DetectorHandler.SearchComplete += DetectorHandler_SearchComplete;
                 DetectorHandler.ConnectionComplete += DetectorHandler_ConnectionComplete;
        
@@ -293,7 +293,7 @@ namespace Livewire316.ViewModels
         /// known device only has its Name refreshed, and an unknown one is appended. Appends go
         /// through GuiThread because the collection is bound to the view.
         /// </summary>
-        private void AttachedDetector_SearchDiscovery(object sender, EventArgs e)
+        private void DetectorHandler_SearchDiscovery(object sender, EventArgs e)
         {
             bool Found;
 

@@ -28,7 +28,7 @@ namespace Livewire316.ViewModels
             {
                 if (_UserInputCommand == null) 
                 { 
-                    _UserInputCommand = new RelayCommand(new Action<object>(ProcessUserInputCommandCommand));
+                    _UserInputCommand = new RelayCommand(new Action<object>(ProcessUserInputCommand));
                 }
                 return _UserInputCommand;
             }
@@ -107,7 +107,7 @@ namespace Livewire316.ViewModels
 
 
         #region Command Event Processing
-        void ProcessUserInputCommandCommand(object param)
+        void ProcessUserInputCommand(object param)
         {
             string command = param as string;
             // TrimEnd removes every trailing carriage return, not just one, before the text is
