@@ -759,7 +759,7 @@ namespace Livewire316.UserControls
 
                 Dragging = true;
 
-                for (int i = 0; i < 9; i++)
+                for (int i = 0; i < Bins.Length; i++)
                     Bins[i].IsEnabled = true;
 
                 int newBinNo = 0;

@@ -462,7 +462,7 @@ namespace Livewire316.UserControls
         {
             if (this.IsVisible)
             {
-                ResetButton_Click((object)sender, null);
+                ResetButton_Click(sender, null);
             }
         }
     }

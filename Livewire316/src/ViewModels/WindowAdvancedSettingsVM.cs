@@ -109,12 +109,12 @@ namespace Livewire316.ViewModels {
                     if (int.TryParse(Tokens[1], out Index)) {
                         this.Presence = Index;
 
-                        e.Result = (bool)true;
+                        e.Result = true;
                     } else {
-                        e.Result = (bool)false;
+                        e.Result = false;
                     }
                 } else {
-                    e.Result = (bool)false;
+                    e.Result = false;
                 }
             };
             TheWorker.RunWorkerCompleted += (sender, e) => {

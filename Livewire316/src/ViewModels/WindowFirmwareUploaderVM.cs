@@ -26,9 +26,8 @@ namespace Livewire316.ViewModels
 			this.dispatcher = Dispatcher.CurrentDispatcher;
 
 			string response = "";
-			bool transmitSucceed = DetectorHandler.SendCommand("*VER?", "#VER?", out response);
 
-			if (transmitSucceed)
+			if (DetectorHandler.SendCommand("*VER?", "#VER?", out response))
 			{
 				string[] verParams = response.Split(DetectorHandler.StandardCommandDelimiters);
 

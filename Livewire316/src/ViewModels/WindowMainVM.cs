@@ -1211,7 +1211,7 @@ namespace Livewire316.ViewModels
                     bool ChangeSuggestion = false;
                     int  HighlightCounter = 0;
 
-                    for (int counter = 0; counter < (int)Livewire316.Models.Detector.DetectorMaximumBins.TargetDataInterleavedBins; counter++)     // for the top 4 highlight, clear the rest
+                    for (int counter = 0; counter < (int)Bins.TargetDataInterleavedBins; counter++)     // for the top 4 highlight, clear the rest
                     {
                         if (counter < 4)                                                                                                          // manage the top 4 occupancy
                         {
@@ -1245,8 +1245,7 @@ namespace Livewire316.ViewModels
                         }
                         else
                         {
-                            Bin BottomBin = array.ElementAt(counter);
-                            BottomBin.Highlighted = false;
+                            array.ElementAt(counter).Highlighted = false;
                         }
                     }
 
@@ -1464,7 +1463,6 @@ namespace Livewire316.ViewModels
         /// </summary>
         private bool StoreGuiParams()
         {
-            bool Result;
             Detector.GuiParameters Params = new Detector.GuiParameters();
 
             switch (BinMode)            // translate from viewmodel to model
@@ -1535,9 +1533,7 @@ namespace Livewire316.ViewModels
             else
                 Params.TrafficDiscipline = Detector.Discipline.Left;
 
-            Result = DetectorHandler.UploadGuiParameters(Params);
-
-            return Result;
+            return DetectorHandler.UploadGuiParameters(Params);
         }
 
         /// <summary>
@@ -1787,7 +1783,7 @@ namespace Livewire316.ViewModels
             switch (State)
             {
                 case ToolbarStates.Disabled:
-                    for (int i = 0; i < 10; i++)
+                    for (int i = 0; i < ToolbarItemEnabled.Count; i++)
                     {
                         if (i == 3)
                             ToolbarItemEnabled[3] = true;
