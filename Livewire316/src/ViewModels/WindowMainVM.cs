@@ -1774,9 +1774,9 @@ namespace Livewire316.ViewModels
         }
 
         /// <summary>
-        /// Sets the ten toolbar flags for a screen state. Disabled leaves only index 3 on, matching
-        /// the constructor's initial pattern. ConfigScreen turns off the angle screen and Exit
-        /// buttons while editing.
+        /// Sets the ten toolbar flags for a screen state, indexed in the toolbar's button order.
+        /// Disabled leaves only index 3, Documents, on, matching the constructor's initial pattern.
+        /// ConfigScreen turns off Screen, Commands, Terminal, Refresh and Exit while editing.
         /// </summary>
         private void ToolbarEnabled(ToolbarStates State)
         {
@@ -1793,41 +1793,41 @@ namespace Livewire316.ViewModels
                     break;
 
                 case ToolbarStates.AngleScreen:
-                    ToolbarItemEnabled[0] = true;             // Download Commands
-                    ToolbarItemEnabled[1] = false;              // Download Loop
-                    ToolbarItemEnabled[2] = true;             // Download Zone
-                    ToolbarItemEnabled[3] = true;             // Detector Commands
-                    ToolbarItemEnabled[4] = false;              // Detector Loop
-                    ToolbarItemEnabled[5] = false;              // Dectector Zone
-                    ToolbarItemEnabled[6] = true;            // Detection Screen
-                    ToolbarItemEnabled[7] = true;             // Angle Screen
-                    ToolbarItemEnabled[8] = false;              // Config Screen
+                    ToolbarItemEnabled[0] = true;             // Screen
+                    ToolbarItemEnabled[1] = false;              // Commands
+                    ToolbarItemEnabled[2] = true;             // Terminal
+                    ToolbarItemEnabled[3] = true;             // Documents
+                    ToolbarItemEnabled[4] = false;              // Zone
+                    ToolbarItemEnabled[5] = false;              // Loop
+                    ToolbarItemEnabled[6] = true;            // Reset Graph
+                    ToolbarItemEnabled[7] = true;             // Refresh
+                    ToolbarItemEnabled[8] = false;              // Save
                     ToolbarItemEnabled[9] = true;              // Exit
                     break;
 
                 case ToolbarStates.RunningScreen:
-                    ToolbarItemEnabled[0] = true;            // Download Commands
-                    ToolbarItemEnabled[1] = true;            // Download Loop
-                    ToolbarItemEnabled[2] = true;            // Download Zone
-                    ToolbarItemEnabled[3] = true;            // Detector Commands
-                    ToolbarItemEnabled[4] = true;            // Detector Loop
-                    ToolbarItemEnabled[5] = true;            // Dectector Zone
-                    ToolbarItemEnabled[6] = true;            // Detection Screen
-                    ToolbarItemEnabled[7] = true;            // Angle Screen
-                    ToolbarItemEnabled[8] = false;              // Config Screen
+                    ToolbarItemEnabled[0] = true;            // Screen
+                    ToolbarItemEnabled[1] = true;            // Commands
+                    ToolbarItemEnabled[2] = true;            // Terminal
+                    ToolbarItemEnabled[3] = true;            // Documents
+                    ToolbarItemEnabled[4] = true;            // Zone
+                    ToolbarItemEnabled[5] = true;            // Loop
+                    ToolbarItemEnabled[6] = true;            // Reset Graph
+                    ToolbarItemEnabled[7] = true;            // Refresh
+                    ToolbarItemEnabled[8] = false;              // Save
                     ToolbarItemEnabled[9] = true;              // Exit
                     break;
 
                 case ToolbarStates.ConfigScreen:
-                    ToolbarItemEnabled[0] = false;             // Download Commands
-                    ToolbarItemEnabled[1] = false;              // Download Loop
-                    ToolbarItemEnabled[2] = false;             // Download Zone
-                    ToolbarItemEnabled[3] = true;              // Detector Commands
-                    ToolbarItemEnabled[4] = true;              // Detector Loop
-                    ToolbarItemEnabled[5] = true;              // Dectector Zone
-                    ToolbarItemEnabled[6] = true;              // Detection Screen
-                    ToolbarItemEnabled[7] = false;              // Angle Screen
-                    ToolbarItemEnabled[8] = true;              // Config Screen
+                    ToolbarItemEnabled[0] = false;             // Screen
+                    ToolbarItemEnabled[1] = false;              // Commands
+                    ToolbarItemEnabled[2] = false;             // Terminal
+                    ToolbarItemEnabled[3] = true;              // Documents
+                    ToolbarItemEnabled[4] = true;              // Zone
+                    ToolbarItemEnabled[5] = true;              // Loop
+                    ToolbarItemEnabled[6] = true;              // Reset Graph
+                    ToolbarItemEnabled[7] = false;              // Refresh
+                    ToolbarItemEnabled[8] = true;              // Save
                     ToolbarItemEnabled[9] = false;              // Exit
                     break;
             }
