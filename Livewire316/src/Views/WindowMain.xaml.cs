@@ -83,8 +83,8 @@ namespace Livewire316.Views
     /// <returns>bool</returns>
     private object ShowCommandsWindow(object param)
     {
-      // The DialogResult is returned as a boxed nullable bool, so a caller must cast the result to
-      // bool? and not to bool.
+      // WindowCommands always sets its DialogResult as it closes, so the boxed result casts to
+      // bool.
       WindowCommands windowCommands = new WindowCommands((Detector)param);
       windowCommands.Owner = GetWindow(this);
       windowCommands.ShowDialog();
