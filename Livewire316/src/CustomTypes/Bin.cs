@@ -136,9 +136,9 @@ namespace Livewire316.CustomTypes
 		////* Methods *////
 
 		// Constructor
-		public Bin(Boolean Default)
+		public Bin(Boolean highlighted)
 		{
-			_highlighted = Default;
+			_highlighted = highlighted;
 			Occupancy = 0;
 		}
 	}

@@ -9,15 +9,15 @@ namespace Livewire316.Views {
     public partial class WindowMessageBox {
         public string Text { get; set; }
 
-        public WindowMessageBox(string Content) {
+        public WindowMessageBox(string Message) {
             // Set before InitializeComponent because Text raises no change notice; a null argument
             // shows a placeholder instead.
             DataContext = this;
 
-            if (Content == null) {
+            if (Message == null) {
                 Text = "[Insert Text Here]";
             } else {
-                Text = Content;
+                Text = Message;
             }
 
             InitializeComponent();
